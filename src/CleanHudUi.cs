@@ -82,7 +82,7 @@ namespace CleanHud
             CollectChildren(hud.m_staminaBar2Root, CenterStamina);
             CollectChildren(hud.m_eitrBarRoot, CenterEitr);
 
-            if (hud.m_healthPanel != null) Restyle.Dump("vanilla health panel", hud.m_healthPanel, depth: 3);
+            if (hud.m_healthPanel != null) Restyle.Dump("vanilla health panel", hud.m_healthPanel, maxDepth: 3);
             Plugin.Log.LogInfo($"Clean HUD built under '{hud.m_rootObject.name}' (rect: {_container.rect.size}).");
         }
 

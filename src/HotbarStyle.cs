@@ -35,7 +35,7 @@ namespace CleanHud
                 // Elements are recreated by the vanilla bar, so new objects get styled on the fly
                 // and known ones are skipped.
                 if (element.m_go == null || Styled.ContainsKey(element.m_go)) continue;
-                if (!_dumped) { _dumped = true; Restyle.Dump("hotbar slot", element.m_go.transform, depth: 6); }
+                if (!_dumped) { _dumped = true; Restyle.Dump("hotbar slot", element.m_go.transform, maxDepth: 6); }
                 Styled[element.m_go] = Style(element.m_go);
             }
             // More entries than elements means some were destroyed; Unity-null keys are gathered
@@ -60,11 +60,6 @@ namespace CleanHud
             Restyle r = new Restyle();
             Transform t = go.transform;
 
-            // The element root draws the wood panel so the icon keeps its own rect.
-            Image root = go.GetComponent<Image>();
-            if (root != null) r.Image(root, Theme.WoodSprite, Theme.Wood, Image.Type.Sliced);
-            else r.Track(Theme.WoodPanel("CleanWood", t)).transform.SetAsFirstSibling();
-
             // Hide every child image we don't know; covers vanilla "slot" backgrounds.
             foreach (Transform child in t)
             {
@@ -72,6 +67,11 @@ namespace CleanHud
                 Image i = child.GetComponent<Image>();
                 if (i != null) r.Hide(i);
             }
+
+            // The element root draws the wood panel so the icon keeps its own rect.
+            Image root = go.GetComponent<Image>();
+            if (root != null) r.Image(root, Theme.WoodSprite, Theme.Wood, Image.Type.Sliced);
+            else r.Track(Theme.WoodPanel("CleanWood", t)).transform.SetAsFirstSibling();
 
             Image rim = r.Track(Theme.RimOverlay(t, 0.8f));
             // Index 1 places the rim right after the background (first child) and under the icon
@@ -101,8 +101,8 @@ namespace CleanHud
                 }
             }
 
-            r.Text(t.Find("binding")?.GetComponent<TMPro.TMP_Text>(), bold: true, outline: 0f, color: Theme.Bronze);
-            r.Text(t.Find("amount")?.GetComponent<TMPro.TMP_Text>(), bold: false, outline: 0f, color: Theme.Text);
+            r.Text(t.Find("binding")?.GetComponent<TMPro.TMP_Text>(), title: true, size: 0f, color: Theme.Bronze);
+            r.Text(t.Find("amount")?.GetComponent<TMPro.TMP_Text>(), title: false, size: 0f, color: Theme.Text);
             return r;
         }
 

@@ -39,7 +39,7 @@ internal sealed class Bar
 
         // Value label just past the bar's right end.
         float font = height >= 14f ? 17f : 14f;
-        _value = Theme.Label("Value", Root, font, TextAlignmentOptions.MidlineLeft, Color.Lerp(color, Theme.Text, 0.7f), bold: true);
+        _value = Theme.Label("Value", Root, font, TextAlignmentOptions.MidlineLeft, Color.Lerp(color, Theme.Text, 0.7f), title: true);
         Theme.Place(_value.rectTransform, new Vector2(1f, 0.5f), new Vector2(0f, 0.5f), new Vector2(10f, 1f), new Vector2(ValueWidth, 22f));
     }
 
@@ -126,9 +126,9 @@ internal sealed class IconTile
         Theme.RimOverlay(Root, 0.75f);
 
         // Time hangs just under the frame, the second line under that.
-        Time = Theme.Label("Time", Root, 15f, TextAlignmentOptions.Top, Theme.Text, bold: true);
+        Time = Theme.Label("Time", Root, 15f, TextAlignmentOptions.Top, Theme.Text, title: true);
         Theme.Place(Time.rectTransform, new Vector2(0.5f, 0f), new Vector2(0.5f, 1f), new Vector2(0f, -2f), new Vector2(size + 24f, TimeHeight));
-        Sub = Theme.Label("Sub", Root, 11f, TextAlignmentOptions.Top, Theme.TextDim, bold: false);
+        Sub = Theme.Label("Sub", Root, 11f, TextAlignmentOptions.Top, Theme.TextDim, title: false);
         Theme.Place(Sub.rectTransform, new Vector2(0.5f, 0f), new Vector2(0.5f, 1f), new Vector2(0f, -19f), new Vector2(size + 28f, SubHeight));
     }
 
