@@ -59,7 +59,8 @@ namespace CleanHud
         /// </summary>
         private static Restyle Apply(Minimap map)
         {
-            Restyle restyle = new Restyle();
+            // Held from the start, so an error part-way leaves Undo what was already changed.
+            Restyle restyle = MinimapStyle._style = new Restyle();
             RectTransform transform = ((Graphic)map.m_mapImageSmall).rectTransform;
             Transform parent = transform.parent;
             System.Collections.Generic.List<Transform> roots = new System.Collections.Generic.List<Transform>()

@@ -24,6 +24,12 @@ namespace UnityEngine
 
         internal virtual void Destroyed() => Kill();
 
+        /// <summary>A destroyed object's members can't be used, as in the engine.</summary>
+        internal void CheckAlive()
+        {
+            if (_destroyed) throw new MissingReferenceException("The " + GetType().Name + " has been destroyed but is still used.");
+        }
+
         internal void Kill()
         {
             _destroyed = true;
@@ -42,6 +48,11 @@ namespace UnityEngine
         // Identity, before and after Destroy, so objects stay usable as dictionary keys.
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     public sealed class GameObject : Object
@@ -97,7 +108,13 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        private GameObject _gameObject;
+
+        public GameObject gameObject
+        {
+            get { CheckAlive(); return _gameObject; }
+            internal set => _gameObject = value;
+        }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
@@ -159,7 +176,13 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        private bool _enabled = true;
+
+        public bool enabled
+        {
+            get => _enabled;
+            set { CheckAlive(); _enabled = value; }
+        }
     }
 
     public class MonoBehaviour : Behaviour
