@@ -81,6 +81,8 @@ namespace CleanHud.Tests
             Load();
             Hud hud = SpawnHud();
             SpawnPlayer();
+            HotkeyBar bar = Spawn<HotkeyBar>("HotKeyBar");
+            Minimap map = Spawn<Minimap>("Minimap");
             Frames();
             Assert.Contains("%", hud.m_staminaText.text);
             Transform clean = hud.m_rootObject.transform.Find("CleanHud");
@@ -92,6 +94,9 @@ namespace CleanHud.Tests
             Assert.Null(hud.m_rootObject.transform.Find("CleanHud"));
             Assert.Equal("40", hud.m_staminaText.text);
             Assert.Equal(1f, hud.m_healthPanel.GetComponent<CanvasGroup>().alpha);
+            Assert.Equal("ElementData", bar.m_elements[0].m_go.GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Assert.True(map.m_smallRoot.transform.Find("frame").GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.Null(map.m_mapImageSmall.transform.parent.Find("CleanMapWood"));
         }
     }
 }
