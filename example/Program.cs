@@ -8,7 +8,7 @@ using UnityEngine;
 GameObject manager = new GameObject("BepInEx_Manager");
 manager.AddComponent<Plugin>();
 
-Sprite Icon(string name) => Sprite.Create(new Texture2D(4, 4, TextureFormat.RGBA32, false), new Rect(0, 0, 4, 4), Vector2.zero, 100f, 0, SpriteMeshType.FullRect, new Vector4(0, 0, 0, 0));
+Sprite Icon() => Sprite.Create(new Texture2D(4, 4, TextureFormat.RGBA32, false), new Rect(0, 0, 4, 4), Vector2.zero, 100f, 0, SpriteMeshType.FullRect, new Vector4(0, 0, 0, 0));
 T Spawn<T>(string name, Transform parent = null) where T : Component
 {
     // Each object covers its parent, as the game's full-screen UI objects do.
@@ -33,13 +33,13 @@ foreach (float left in new[] { 1500f, 45f })
 {
     ItemDrop.ItemData item = new ItemDrop.ItemData();
     item.m_shared.m_foodBurnTime = 1800f;
-    item.m_shared.m_icons = new[] { Icon("food") };
+    item.m_shared.m_icons = new[] { Icon() };
     player.m_foods.Add(new Player.Food { m_item = item, m_time = left, m_health = 30f, m_stamina = 20f });
 }
-player.m_guardianSE = new StatusEffect { m_name = "$se_eikthyr", m_icon = Icon("power"), m_cooldown = 1200f };
+player.m_guardianSE = new StatusEffect { m_name = "$se_eikthyr", m_icon = Icon(), m_cooldown = 1200f };
 player.m_guardianPowerCooldown = 300f;
-player.GetSEMan().m_statusEffects.Add(new StatusEffect { m_name = "$se_rested", m_icon = Icon("rested"), m_ttl = 600f });
-player.GetSEMan().m_statusEffects.Add(new StatusEffect { m_name = "$se_wet", m_icon = Icon("wet"), m_stacks = 3 });
+player.GetSEMan().m_statusEffects.Add(new StatusEffect { m_name = "$se_rested", m_icon = Icon(), m_ttl = 600f });
+player.GetSEMan().m_statusEffects.Add(new StatusEffect { m_name = "$se_wet", m_icon = Icon(), m_stacks = 3 });
 
 Canvas gui = Spawn<Canvas>("GUI");
 Spawn<Hud>("hud", gui.transform);

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class Minimap : MonoBehaviour
 {
     public enum MapMode { None, Small, Large }
-    public enum PinType { Icon0, Icon1, Icon2, Icon3, Icon4, Death, Bed, Boss, Player, Hildir1, Hildir2, Hildir3 }
+    public enum PinType { Icon0, Icon1, Icon2, Icon3, Icon4, Death, Boss, Hildir1, Hildir2, Hildir3 }
 
     public class PinNameData
     {

@@ -61,7 +61,6 @@ public class ItemDrop
 
         public class SharedData
         {
-            public string m_name = "";
             public float m_foodBurnTime;
             public Sprite[] m_icons = new Sprite[0];
         }

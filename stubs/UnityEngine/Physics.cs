@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         /// <summary>The layers as a project's settings name them: the engine's own, then the game's.</summary>
         private static readonly string[] Names =
-            { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "terrain", "piece", "static_solid", "Default_small", "character" };
+            { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "terrain", "piece", "static_solid", "Default_small" };
 
         public static int NameToLayer(string layerName) => System.Array.IndexOf(Names, layerName);
 

@@ -42,10 +42,9 @@ namespace UnityEngine
     {
         private Sprite() { }
 
-        public Texture2D texture { get; private set; }
-
+        /// <summary>Nothing draws here, so the sprite keeps only its name.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
-            SpriteMeshType meshType, Vector4 border) => new Sprite { texture = texture };
+            SpriteMeshType meshType, Vector4 border) => new Sprite();
     }
 
     public class Material : Object { }

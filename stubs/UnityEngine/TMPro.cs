@@ -29,6 +29,5 @@ namespace TMPro
         public bool isFocused { get; private set; }
 
         public void ActivateInputField() => isFocused = true;
-        public void DeactivateInputField() => isFocused = false;
     }
 }
