@@ -233,10 +233,12 @@ namespace CleanHud
             StatusPlacement placement = ModConfig.StatusPosition.Value;
             int perRow = Mathf.Max(1, ModConfig.StatusPerRow.Value);
             bool names = ModConfig.StatusShowNames.Value;
-            // Count in bits 0-7, per-row in 8-15, placement from 16, names at 20 and vitals at 21;
-            // counts of 256 or more spill into the per-row bits.
+            // Count in bits 0-7, per-row in 8-15, placement from 16, names at 20, vitals at 21 and
+            // the clock's shift of the vanilla column at 22; counts of 256 or more spill into the
+            // per-row bits.
             int key = Effects.Count | perRow << 8 | (int)placement << 16 | (names ? 1 : 0) << 20
-                | (ModConfig.ShowVitals.Value ? 1 : 0) << 21;
+                | (ModConfig.ShowVitals.Value ? 1 : 0) << 21
+                | (ModConfig.ShowClock.Value && ModConfig.RestyleMinimap.Value ? 1 : 0) << 22;
             if (key != _statusLayoutKey)
             {
                 _statusLayoutKey = key;

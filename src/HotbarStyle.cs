@@ -57,7 +57,8 @@ namespace CleanHud
 
         static Restyle Style(GameObject go)
         {
-            Restyle r = new Restyle();
+            // Held from the start, so an error part-way leaves UndoAll what was already changed.
+            Restyle r = Styled[go] = new Restyle();
             Transform t = go.transform;
 
             // Hide every child image we don't know; covers vanilla "slot" backgrounds.
