@@ -25,10 +25,10 @@ internal static class Waypoints
 
     private static int _sightMask = -1;
 
-    private static UnityEngine.RectTransform _layer;
+    private static RectTransform _layer;
     private static Canvas _canvas;
 
-    public static void Build(UnityEngine.RectTransform container)
+    public static void Build(RectTransform container)
     {
         _layer = Theme.Rect("Waypoints", container);
         Theme.Stretch(_layer, 0, 0, 0, 0);
@@ -70,12 +70,12 @@ internal static class Waypoints
         foreach (var pin in map.m_pins)
         {
             if (pin.m_checked && ModConfig.WaypointHideChecked.Value) continue;
-            bool boss = ModConfig.IsFarPin(pin.m_type), sight = !boss && ModConfig.IsSightPin(pin.m_type);
-            if (!boss && !sight) continue;
+            bool far = ModConfig.IsFarPin(pin.m_type), sight = !far && ModConfig.IsSightPin(pin.m_type);
+            if (!far && !sight) continue;
             var world = WorldPosition(pin, me);
             float dist = Vector3.Distance(me, world);
             bool persistent = false;
-            if (boss)
+            if (far)
             {
                 float flat = FlatDistance(me, pin.m_pos);
                 float reachRadius = ModConfig.ReachedDistance.Value;
@@ -130,7 +130,7 @@ internal static class Waypoints
         }
         Candidates.Sort((a, b) => a.Distance.CompareTo(b.Distance)); // nearest stack on top
         int cap = ModConfig.WaypointMaxShown.Value;
-        int boards = 0;
+        int capped = 0;
         for (int i = 0; i < Candidates.Count; i++)
         {
             var pin = Candidates[i].Pin;
@@ -138,8 +138,8 @@ internal static class Waypoints
             {
                 // The cap counts only non-death candidates in nearest-first order, so the nearest
                 // pins win and death markers always draw on top of the cap.
-                if (boards >= cap) continue;
-                boards++;
+                if (capped >= cap) continue;
+                capped++;
             }
             var world = Candidates[i].World;
             float dist = Candidates[i].Distance;
