@@ -193,17 +193,17 @@ namespace CleanHud
             {
                 // Room under the food icons for the timer line, plus a second line when stats are
                 // shown: 17 + 13 + 4 = 34, and 40 with the extra 6 gap.
-                float textLine = 17f + (stats ? 13f : 0f) + 4f;
-                Row(_foodRow, 44f, textLine + 6f);
+                float textLine = IconTile.TimeHeight + (stats ? IconTile.SubHeight : 0f) + 4f;
+                Row(_foodRow, FoodSlot.Size, textLine + 6f);
                 for (int i = 0; i < Food.Length; i++)
                 {
                     SetActive(Food[i].Root, food);
-                    Theme.Place(Food[i].Root, new Vector2(0, 1), new Vector2(0, 1), new Vector2(i * 54f, 0f), new Vector2(44f, 44f));
+                    Theme.Place(Food[i].Root, new Vector2(0, 1), new Vector2(0, 1), new Vector2(i * (FoodSlot.Size + FoodGap), 0f), new Vector2(FoodSlot.Size, FoodSlot.Size));
                 }
                 // Right edge of the last food slot plus the power gap: 3 * 54 - 10 + 18 = 170;
                 // without food the power slot takes the first position.
-                float powerX = food ? Food.Length * 54f - 10f + PowerGap : 0f;
-                Theme.Place(_power.Root, new Vector2(0, 1), new Vector2(0, 1), new Vector2(powerX, 0f), new Vector2(44f, 44f));
+                float powerX = food ? Food.Length * (FoodSlot.Size + FoodGap) - FoodGap + PowerGap : 0f;
+                Theme.Place(_power.Root, new Vector2(0, 1), new Vector2(0, 1), new Vector2(powerX, 0f), new Vector2(FoodSlot.Size, FoodSlot.Size));
             }
             SetActive(_power.Root, power);
             Row(_health.Root, _health.Height, BarGap);
@@ -212,7 +212,7 @@ namespace CleanHud
             if (eitr) Row(_eitr.Root, _eitr.Height, BarGap);
             // y ends below the last row plus one trailing gap, which is removed here.
             _vitalsHeight = -y - BarGap;
-            Theme.Place(_vitals, Vector2.zero, Vector2.zero, ModConfig.VitalsOffset.Value, new Vector2(width + 140f, _vitalsHeight));
+            Theme.Place(_vitals, Vector2.zero, Vector2.zero, ModConfig.VitalsOffset.Value, new Vector2(width + Bar.ValueWidth, _vitalsHeight));
             // Status tiles placed above the vitals depend on the vitals height, so their layout is
             // invalidated too.
             _statusLayoutKey = -1;
@@ -254,9 +254,9 @@ namespace CleanHud
 
         static void LayoutStatus(StatusPlacement placement, int perRow, bool names)
         {
-            const float Cell = 40f + StatusGapX;
-            float linesH = 17f + (names ? 13f : 0f);
-            float rowH = 40f + linesH + StatusGapY;
+            const float Cell = StatusTile.Size + StatusGapX;
+            float linesH = IconTile.TimeHeight + (names ? IconTile.SubHeight : 0f);
+            float rowH = StatusTile.Size + linesH + StatusGapY;
             int count = Effects.Count;
             Vector2 pivot;
             switch (placement)
@@ -304,7 +304,7 @@ namespace CleanHud
                         pos = new Vector2(-col * Cell, -row * rowH);
                         break;
                 }
-                Theme.Place(Tiles[i].Root, Vector2.zero, pivot, pos, new Vector2(40f, 40f));
+                Theme.Place(Tiles[i].Root, Vector2.zero, pivot, pos, new Vector2(StatusTile.Size, StatusTile.Size));
             }
         }
 
