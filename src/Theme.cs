@@ -330,7 +330,7 @@ internal static class Theme
                 else if (depth < groove + band)
                 {
                     // The band: shadow along the bottom, lit along the top.
-                    c = Color.Lerp(shadow, lit, (float)y / (s - 1f));
+                    c = Color.Lerp(shadow, lit, y / (s - 1f));
                     // A faint highlight over the first 0.8 pixel of the band, next to the groove.
                     if (depth < groove + 0.8f) c = Color.Lerp(c, Color.white, 0.12f); // <- inner under the lip
                 }
@@ -421,9 +421,9 @@ internal static class Theme
         // a half-pixel margin.
         var c = new Vector2(s / 2f, s / 2f);
         float rr = s / 2f - 0.5f;
-        var stone = new Color(0.12f, 0.08f, 0.05f, 0.92f);        // aged wood
+        var wood = new Color(0.12f, 0.08f, 0.05f, 0.92f);        // aged wood
         var rim = new Color(0.92f, 0.75f, 0.45f, 1f);            // bronze
-        var clay = new Color(0.45f, 0.31f, 0.15f, 1f);        // recess
+        var recess = new Color(0.45f, 0.31f, 0.15f, 1f);
         var bevel = new Color(0.05f, 0.03f, 0.02f, 1f);
         for (int y = 0; y < s; y++)
             for (int x = 0; x < s; x++)
@@ -432,9 +432,9 @@ internal static class Theme
                 Color col;
                 if (d < 0f) col = Color.clear;
                 else if (d < 2f) col = bevel;                          // dark engraved edge
-                else if (d < 6f) col = Color.Lerp(clay, rim, y / (s - 1f)); // lit rim band
-                else if (d < 8f) col = Color.Lerp(new Color(0, 0, 0, .9f), stone, (d - 6f) / 2f);
-                else col = stone;
+                else if (d < 6f) col = Color.Lerp(recess, rim, y / (s - 1f)); // lit rim band
+                else if (d < 8f) col = Color.Lerp(new Color(0, 0, 0, .9f), wood, (d - 6f) / 2f);
+                else col = wood;
                 col.a *= Mathf.Clamp01(d + .5f);                              // anti-alias the outer edge
                 px[y * s + x] = col;
             }
